@@ -5,23 +5,6 @@ using System.Text;
 namespace AdamDsk
 {
 	/// <summary>
-	/// Attribute bits stored in a single byte of each entry; some values combine others, e.g. 0x81
-	/// is 0x80 plus 0x01.
-	/// </summary>
-	public enum DirectoryAttributes
-	{
-		UserProtected = 0x01,
-		ResidentUserProtected = 0x21,
-		CPM = 0x02,
-		PermanentlyProtected = 0x81,
-		ResidentPermProtected = 0xa1,
-		NotAFile = 0x80,
-		FileDeleted = 0x40,
-		TextFile = 0xc0,
-		ResidentTextFile = 0xe0
-	}
-	
-	/// <summary>
 	/// One 26-byte directory record: 12 name bytes, 1 attribute byte, a 4-byte start block, three
 	/// 2-byte lengths and 3 date bytes.
 	/// </summary>
@@ -139,8 +122,8 @@ namespace AdamDsk
 		
 		public override string ToString()
 		{
-			// Entries with both the 0x80 and 0x01 bits are listed as a plain name; the others
-			// split the last character off as a type letter.
+			// Entries with the 0x80 bit are listed as a plain name; the others split the last
+			// character off as a type letter.
 			if((this.DIR_ATTRIBUTES&DirectoryAttributes.PermanentlyProtected) != DirectoryAttributes.PermanentlyProtected) {
 				if(!string.IsNullOrEmpty(this.Name)) {
 					return string.Format("{0:00000} {1:00000} {2} {3,-11} {4}  {5:d}",

@@ -7,7 +7,7 @@ namespace AdamDsk
     /// Fixed 26-byte directory header: 12 name bytes, 1 directory size, 4 check bytes, 4 volume
     /// size bytes, 2 reserved, 3 date bytes. ToArray and the byte constructor must keep this order.
     /// </summary>
-    public class DirectoryHeader
+    public partial class DirectoryHeader
     {
         private readonly byte[] _VOL_NAME = new byte[12];
         public byte[] VOL_NAME

@@ -20,11 +20,11 @@ namespace AdamDsk
 			// A new image starts with the directory entries for BOOT (block 0), DIRECTORY (block
 			// 1) and BLOCKS LEFT (block 2 onward).
 			this.Directory = new DirectoryBlock(new byte[1024]);
-			this.Directory.Entries[0] = new DirectoryEntry("BOOT\x03",DirectoryAttributes.PermanentlyProtected,0,1,1,0,DateTime.Today);
-			this.Directory.Entries[1] = new DirectoryEntry("DIRECTORY\x03",DirectoryAttributes.PermanentlyProtected,1,1,1,0,DateTime.Today);
+			this.Directory.Entries[1] = new DirectoryEntry("BOOT\x03",DirectoryAttributes.PermanentlyProtected,0,1,1,0,DateTime.Today);
+			this.Directory.Entries[2] = new DirectoryEntry("DIRECTORY\x03",DirectoryAttributes.PermanentlyProtected,1,1,1,0,DateTime.Today);
 			// The free run covers all blocks except the first two, e.g. 160 - 2 = 158 for a
 			// 160-block image.
-			this.Directory.Entries[2] = new DirectoryEntry("BLOCKS LEFT\x03",DirectoryAttributes.NotAFile,2,(ushort)(length/1024-2),(ushort)(length/1024-2),(ushort)(length/1024-2),DateTime.Today);
+			this.Directory.Entries[3] = new DirectoryEntry("BLOCKS LEFT\x03",DirectoryAttributes.NotAFile,2,(ushort)(length/1024-2),(ushort)(length/1024-2),(ushort)(length/1024-2),DateTime.Today);
 		}
 		
 		public DskFile LoadFile(Stream file)
@@ -105,7 +105,7 @@ namespace AdamDsk
 			if(i<36) {
 				// Rounds up to whole blocks: 2500 bytes gives 2 + 1 = 3 blocks.
 				ushort blocks = (ushort)((fileData.Length/1024) + ((fileData.Length%1024)>0?1:0));
-				this.Directory.Entries[i] = new DirectoryEntry(filename,attributes,nextBlock,blocks,(ushort)((fileData.Length/1024) + ((fileData.Length%1024) > 0?1:0)),(ushort)((fileData.Length%1024)),DateTime.Now);
+				this.Directory.Entries[i] = new DirectoryEntry(filename,attributes,nextBlock,blocks,(ushort)((fileData.Length/1024) + ((fileData.Length%1024) > 0?1:0)),(ushort)((fileData.Length-1)%1024+1),DateTime.Now);
 				this.Directory.Entries[i+1] = new DirectoryEntry("BLOCKS LEFT\x03",DirectoryAttributes.NotAFile,nextBlock+blocks,(ushort)((this.length/1024)-(nextBlock+blocks)),(ushort)((this.length/1024)-(nextBlock+blocks)),(ushort)((this.length/1024)-(nextBlock+blocks)),DateTime.Now);
 				byte[] data = new byte[fileData.Length];
 				fileData.Read(data,0,data.Length);

@@ -47,7 +47,7 @@ namespace AdamDsk
 			// Long names keep 10 characters plus the last one; with the added 0x03 the name fits
 			// the 12-byte field.
 			if(newName.Length>12) newName = newName.Substring(0,10) + newName.Substring(newName.Length-1);
-			if(!newName.EndsWith("\x03")) {
+			if(!newName.EndsWith("\x03",StringComparison.Ordinal)) {
 				newName += "\x03";
 			}
 

@@ -77,7 +77,7 @@ namespace AdamDsk
 		public DirectoryEntry AddFile(Stream fileData, string filename, DirectoryAttributes attributes)
 		{
 			// Long names keep the first 10 characters and the last one, then the 0x03 ending.
-			if(filename.Length>12) filename = filename.Substring(0,10) + filename.Substring(filename.Length-1) + '\x03';
+			if(filename.Length>12) filename = filename.Substring(0,10) + filename.TrimEnd('\x03').Last() + '\x03';
 			uint nextBlock = 2;	// this is the first block that isn't used for system stuff.
 			
 			int i = 38;
@@ -105,12 +105,13 @@ namespace AdamDsk
 			if(i<36) {
 				// Rounds up to whole blocks: 2500 bytes gives 2 + 1 = 3 blocks.
 				ushort blocks = (ushort)((fileData.Length/1024) + ((fileData.Length%1024)>0?1:0));
-				this.Directory.Entries[i] = new DirectoryEntry(filename,attributes,nextBlock,blocks,(ushort)((fileData.Length/1024) + ((fileData.Length%1024) > 0?1:0)),(ushort)((fileData.Length-1)%1024+1),DateTime.Now);
-				this.Directory.Entries[i+1] = new DirectoryEntry("BLOCKS LEFT\x03",DirectoryAttributes.NotAFile,nextBlock+blocks,(ushort)((this.length/1024)-(nextBlock+blocks)),(ushort)((this.length/1024)-(nextBlock+blocks)),(ushort)((this.length/1024)-(nextBlock+blocks)),DateTime.Now);
 				byte[] data = new byte[fileData.Length];
 				fileData.Read(data,0,data.Length);
-				// Only the in-memory image changes; SaveFile must be called to write it out.
+				// Only the in-memory image changes; SaveFile must be called to write it out. Data
+				// past the image end throws here, before the directory is changed.
 				Array.ConstrainedCopy(data,0,this.data,(int)(nextBlock*1024),data.Length);
+				this.Directory.Entries[i] = new DirectoryEntry(filename,attributes,nextBlock,blocks,(ushort)((fileData.Length/1024) + ((fileData.Length%1024) > 0?1:0)),(ushort)((fileData.Length-1)%1024+1),DateTime.Now);
+				this.Directory.Entries[i+1] = new DirectoryEntry("BLOCKS LEFT\x03",DirectoryAttributes.NotAFile,nextBlock+blocks,(ushort)((this.length/1024)-(nextBlock+blocks)),(ushort)((this.length/1024)-(nextBlock+blocks)),(ushort)((this.length/1024)-(nextBlock+blocks)),DateTime.Now);
 				return this.Directory.Entries[i];
 			}
 			return null;
@@ -122,9 +123,11 @@ namespace AdamDsk
 			if(entry != null) {
 				int start = BitConverter.ToUInt16(entry.DIR_START_BLOCK,0)*1024;	// start of file data
 				// The file length is the whole used blocks minus the last one plus DIR_LAST_COUNT,
-				// e.g. 3 used blocks and 452 gives 2*1024 + 452 = 2500 bytes.
+				// e.g. 3 used blocks and 452 gives 2*1024 + 452 = 2500 bytes. A DIR_LAST_COUNT of 0
+				// stands for a whole block, so 0 used blocks gives 0 bytes.
 				int extents = BitConverter.ToUInt16(entry.DIR_USED_LENGTH,0) - 1;
-				int fileLength = extents*1024 + BitConverter.ToUInt16(entry.DIR_LAST_COUNT,0);
+				int lastCount = BitConverter.ToUInt16(entry.DIR_LAST_COUNT,0);
+				int fileLength = extents*1024 + (lastCount == 0 ? 1024 : lastCount);
 				byte[] data = new byte[fileLength];
 				Array.ConstrainedCopy(this.data,start,data,0,fileLength);
 				file.Write(data,0,data.Length);
@@ -137,7 +140,7 @@ namespace AdamDsk
 		public byte[] GetBlock(uint blockNumber)
 		{
 			byte[] blockData = new byte[1024];
-			if(blockNumber*1024 > this.length) throw new ArgumentException("Block Number does not exist.");
+			if(blockNumber*1024 >= this.length) throw new ArgumentException("Block Number does not exist.");
 			for(uint i = 0; i<1024; ++i)
 			{
 				blockData[i] = this.data[i+blockNumber*1024];

@@ -44,12 +44,12 @@ namespace AdamDsk
 		
 		public DirectoryEntry Rename(string newName)
 		{
-			// Long names keep 10 characters plus the last one; with the added 0x03 the name fits
-			// the 12-byte field.
-			if(newName.Length>12) newName = newName.Substring(0,10) + newName.Substring(newName.Length-1);
 			if(!newName.EndsWith("\x03",StringComparison.Ordinal)) {
 				newName += "\x03";
 			}
+			// Long names keep 10 characters plus the last one and the 0x03, so the name fits the
+			// 12-byte field.
+			if(newName.Length>12) newName = newName.Substring(0,10) + newName.Substring(newName.Length-2);
 
 			int i = 0;
 			// Characters are cast to bytes, so anything above 0xFF loses its high bits. A shorter

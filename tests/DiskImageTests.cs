@@ -81,14 +81,14 @@ namespace AdamDsk.Tests
         public void FilesCopiedToTheImageComeBackByteForByte()
         {
             var disk = Open(NewImage());
-            var files = new[] { ("ONE.BIN", Bytes(1024, 1)), ("TWO.TXT", Bytes(2500, 2)) };
+            var files = new[] { ("ONE.BIN", Bytes(1024, 1)), ("TWO.TXT", Bytes(2500, 2)), ("NIL.A", new byte[0]) };
             foreach (var (name, data) in files)
                 Assert.NotNull(disk.AddFile(new MemoryStream(data), name + (char)0x03, DirectoryAttributes.UserFile));
             // CopyFromLocal checks the next file against this count.
             Assert.Equal(154, BitConverter.ToUInt16(disk.Directory.Find("BLOCKS LEFT").DIR_MAX_LENGTH, 0));
 
             disk = Open(Save(disk));
-            Assert.Equal(new[] { "ONE.BIN", "TWO.TXT" }, List(disk, out var left).Select(e => e.Name));
+            Assert.Equal(new[] { "ONE.BIN", "TWO.TXT", "NIL.A" }, List(disk, out var left).Select(e => e.Name));
             Assert.Equal(154u, left);
             foreach (var (name, data) in files)
             {
@@ -96,6 +96,8 @@ namespace AdamDsk.Tests
                 Assert.NotNull(disk.GetFile(name, local));
                 Assert.Equal(data, local.ToArray());
             }
+            // A long name keeps its first 10 characters and its last one.
+            Assert.Equal("LONGFILENAT", disk.AddFile(new MemoryStream(Bytes(10, 5)), "LONGFILENAME.TXT" + (char)0x03, DirectoryAttributes.UserFile).Name);
         }
 
         [Fact]
@@ -119,9 +121,13 @@ namespace AdamDsk.Tests
             var disk = Open(NewImage());
             disk.AddFile(new MemoryStream(Bytes(10, 4)), "OLD.A" + (char)0x03, DirectoryAttributes.UserFile);
 
-            disk.Directory.Entries.First(x => x != null && x.Name == "OLD.A").Rename("NEWNAME.A");
+            var entry = disk.Directory.Entries.First(x => x != null && x.Name == "OLD.A");
 
+            entry.Rename("NEWNAME.A");
             Assert.Equal("NEWNAME.A", List(Open(Save(disk)), out _).Single().Name);
+            // Twelve characters and the 0x03 ending overfill the field: 10 and the last one stay.
+            entry.Rename("TWELVECHAR.A");
+            Assert.Equal("TWELVECHARA", List(Open(Save(disk)), out _).Single().Name);
         }
 
         [Fact]

@@ -58,10 +58,8 @@ namespace AdamDsk
                 // matches the actual file.
                 _disk = new DskFile((uint)fi.Length);
 
-                var f = File.Open(filename, FileMode.Open, FileAccess.Read, FileShare.Read);
-
-                _disk.LoadFile(f);
-                f.Close();
+                using (var f = File.Open(filename, FileMode.Open, FileAccess.Read, FileShare.Read))
+                    _disk.LoadFile(f);
 
                 txtImageName.Text = _disk.Directory.Header.Name;
 
@@ -163,7 +161,7 @@ namespace AdamDsk
                 {
                     // Names stored on the image end in 0x03, which the Name properties use as the
                     // terminator.
-                    _disk.AddFile(fi.OpenRead(), fi.Name + (char)0x03, DirectoryAttributes.UserFile);
+                    using (var s = fi.OpenRead()) _disk.AddFile(s, fi.Name + (char)0x03, DirectoryAttributes.UserFile);
                     got = true;
                 }
                 else if (null != blim)
@@ -177,7 +175,7 @@ namespace AdamDsk
                     // minus the directory size.
                     if (size < _disk.TotalBlocks - _disk.Directory.Header.DIR_SIZE)
                     {
-                        _disk.AddFile(fi.OpenRead(), fi.Name + (char)0x03, DirectoryAttributes.UserFile);
+                        using (var s = fi.OpenRead()) _disk.AddFile(s, fi.Name + (char)0x03, DirectoryAttributes.UserFile);
                         got = true;
                     }
                 }
@@ -199,10 +197,9 @@ namespace AdamDsk
         {
             foreach (var e in adamFiles.SelectedItems.Cast<DirectoryEntry>())
             {
-                // OpenWrite does not truncate, so a longer existing local file keeps its old
-                // trailing bytes.
+                // Create truncates, so a longer existing local file keeps none of its old bytes.
                 var f =
-                    File.OpenWrite(
+                    File.Create(
                         Path.Combine(txtDirectoryName.Text, Path.GetFileName(e.Name)));
 
                 _disk.GetFile(e.Name, f);

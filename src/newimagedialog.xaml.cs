@@ -30,8 +30,14 @@ namespace AdamDsk
 				string ext = ".dsk";
 				// A custom count is capped at 65536 blocks; it only holds if no preset button is
 				// checked, since those are tested afterwards and overwrite it.
-				if(this.radCustom.IsChecked == true)
-					blocks = Math.Min(Convert.ToInt32(this.txtInput.Text),65536);
+				if(this.radCustom.IsChecked == true) {
+					// Two blocks (boot and directory) are the least an image holds.
+					if(!int.TryParse(this.txtInput.Text, out blocks) || blocks < 2) {
+						MessageBox.Show(this,"You must supply a number of blocks of 2 or more.","Error",MessageBoxButton.OK,MessageBoxImage.Exclamation);
+						return;
+					}
+					blocks = Math.Min(blocks,65536);
+				}
 				
 				if(this.radDDP.IsChecked == true)
 				{

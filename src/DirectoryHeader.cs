@@ -6,7 +6,7 @@ namespace AdamDsk
 {
 	/// <summary>
 	/// Size and reserved bytes of the directory header record; its fields are in
-	/// DirectoryHeader.2.cs.
+	/// DirectoryHeader.Record.cs.
 	/// </summary>
 	public partial class DirectoryHeader
 	{

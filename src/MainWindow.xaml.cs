@@ -110,7 +110,7 @@ namespace AdamDsk
             }
         }
 
-        private void files_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        private void adamFiles_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             Selected = adamFiles;
         }
@@ -153,18 +153,18 @@ namespace AdamDsk
 
                 // Free space comes from the entry named BLOCKS LEFT, whose maximum length field
                 // holds the free block count.
-                var blim =
+                var blocksLeft =
                     _disk.Directory.Entries.FirstOrDefault(
                         x => null != x && null != x.Name && x.Name == "BLOCKS LEFT");
 
-                if (null != blim && size <= BitConverter.ToUInt16(blim.DIR_MAX_LENGTH, 0))
+                if (null != blocksLeft && size <= BitConverter.ToUInt16(blocksLeft.DIR_MAX_LENGTH, 0))
                 {
                     // Names stored on the image end in 0x03, which the Name properties use as the
                     // terminator.
                     using (var s = fi.OpenRead()) _disk.AddFile(s, fi.Name + (char)0x03, DirectoryAttributes.UserFile);
                     got = true;
                 }
-                else if (null != blim)
+                else if (null != blocksLeft)
                 {
                     // Answering No skips this file and goes on with the rest of the selection.
                     if (MessageBoxResult.Yes == MessageBox.Show(this, "File too large.  Abort?", "ERROR", MessageBoxButton.YesNo)) break;
@@ -257,7 +257,7 @@ namespace AdamDsk
             }
         }
 
-        private void F8_OnTapped(object sender, RoutedEventArgs e)
+        private void F10_Tapped(object sender, RoutedEventArgs e)
         {
             // rename a file...
 
@@ -377,7 +377,7 @@ namespace AdamDsk
         /// <summary>
         /// Needs a local folder to be chosen first, because the new image is created inside it.
         /// </summary>
-        private void F10_Tapped(object sender, RoutedEventArgs e)
+        private void F11_Tapped(object sender, RoutedEventArgs e)
         {
             // try to create image file...
             if (txtDirectoryName.Text != string.Empty)

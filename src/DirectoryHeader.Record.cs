@@ -63,7 +63,7 @@ namespace AdamDsk
         public DirectoryHeader(byte[] bytes)
         {
             // Any length other than 26 is rejected so the field offsets below stay aligned.
-            if (bytes.Length != 26) throw new ArgumentException("Invalid directory header data block.");
+            if (bytes.Length != SIZE) throw new ArgumentException("Invalid directory header data block.");
 
             var idx = 0;
             for (var i = 0; i < 12; i++) _VOL_NAME[i] = bytes[idx++];
@@ -111,7 +111,7 @@ namespace AdamDsk
         /// </summary>
         public byte[] ToArray()
         {
-            var result = new byte[26];
+            var result = new byte[SIZE];
             var idx = 0;
 
             for (var i = 0; i < 12; ++i) result[idx++] = VOL_NAME[i];

@@ -29,11 +29,9 @@ namespace AdamDsk
 		
 		public DskFile LoadFile(Stream file)
 		{
-			DskFile self = null;
 			// The stream must match the size this object was built with; no other size is loaded.
 			if(file.Length == this.length) {
 				file.Read(this.data,0,(int)this.length);
-				self = this;
 			} else {
 				throw new Exception("File stream and disk image are not the same size.");
 			}
@@ -43,7 +41,7 @@ namespace AdamDsk
 			Array.ConstrainedCopy(this.data,1024,dirData,0,1024);
 			this.Directory = new DirectoryBlock(dirData);
 			System.Diagnostics.Debug.WriteLine(string.Format("Loaded image {0} with {1} blocks of data.",this.Directory.Header.Name,BitConverter.ToUInt32(this.Directory.Header.VOL_SIZE,0)));
-			return self;
+			return this;
 		}
 		
 		public uint TotalBlocks {
@@ -110,7 +108,7 @@ namespace AdamDsk
 				// Only the in-memory image changes; SaveFile must be called to write it out. Data
 				// past the image end throws here, before the directory is changed.
 				Array.ConstrainedCopy(data,0,this.data,(int)(nextBlock*1024),data.Length);
-				this.Directory.Entries[i] = new DirectoryEntry(filename,attributes,nextBlock,blocks,(ushort)((fileData.Length/1024) + ((fileData.Length%1024) > 0?1:0)),(ushort)((fileData.Length-1)%1024+1),DateTime.Now);
+				this.Directory.Entries[i] = new DirectoryEntry(filename,attributes,nextBlock,blocks,blocks,(ushort)((fileData.Length-1)%1024+1),DateTime.Now);
 				this.Directory.Entries[i+1] = new DirectoryEntry("BLOCKS LEFT\x03",DirectoryAttributes.NotAFile,nextBlock+blocks,(ushort)((this.length/1024)-(nextBlock+blocks)),(ushort)((this.length/1024)-(nextBlock+blocks)),(ushort)((this.length/1024)-(nextBlock+blocks)),DateTime.Now);
 				return this.Directory.Entries[i];
 			}

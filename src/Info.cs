@@ -15,7 +15,7 @@ namespace AdamDsk
 
         public Info(FileInfo fi)
         {
-            Name = (fi.Name);
+            Name = fi.Name;
             // Right-aligned to 11 characters with group separators so columns line up in the
             // monospaced list.
             Length = string.Format("{0,11:N0}", fi.Length);
@@ -24,7 +24,7 @@ namespace AdamDsk
 
         public Info(DirectoryInfo di)
         {
-            Name = (di.Name);
+            Name = di.Name;
             Length = "";
             Date = "";
         }
